@@ -188,9 +188,8 @@ namespace OrdiniShopifyApp
         {
             try
 			{
-				// Only the first result of a single call with count 50 is read, so any orders
-				// beyond what that call returns are not fetched here.
-				var elencoOrdini = (await shopify.ElencoOrdini(data: data , count: 50).ConfigureAwait(false)).ToList();
+				// ElencoOrdini reads every page, 50 orders per call.
+				var elencoOrdini = (await shopify.ElencoOrdini(dataInizio: data, pageSize: 50).ConfigureAwait(false)).ToList();
 				Log.Information($"Trovati {elencoOrdini.Count} ordini.");
                 return elencoOrdini;
 			}

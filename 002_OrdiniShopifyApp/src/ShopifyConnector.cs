@@ -132,7 +132,7 @@ namespace OrdiniShopifyApp
             {
                 // ConfigureAwait(false) can resume this method on a thread-pool thread, so the
                 // MessageBox in the catch below may be shown off the UI thread.
-                var elencoOrdini = (await shopifyApi.ElencoOrdini(data: data, count: 50).ConfigureAwait(false)).ToList(); //Recupera ordini
+                var elencoOrdini = (await shopifyApi.ElencoOrdini(dataInizio: data, pageSize: 50).ConfigureAwait(false)).ToList(); //Recupera ordini
                 Log.Information($"Trovati {elencoOrdini.Count} ordini."); //Messaggio di log
                 return elencoOrdini; //Restituisce la lista degli ordini
 			}

@@ -10,8 +10,8 @@ using Dati.Model;
 namespace ShopifyConsole
 {
     /// <summary>
-    /// Console runner: fetches today's orders from the shop but never writes them to the Access
-    /// database; the AccessDB instance is created and left unused.
+    /// Console runner: fetches today's orders from the shop and writes them to the Access
+    /// database as user 1.
     /// </summary>
     class Program
     {
@@ -43,6 +43,7 @@ namespace ShopifyConsole
             var shopify = new ShopifyAPI(shopUrl, accessToken, "2025-07");
             // Asks for orders created from today, up to 50 per call.
             var elencoOrdini = await shopify.ElencoOrdini(DateTime.Today, 50);
+            db.ScriviOrdini(elencoOrdini, 1);
             Console.WriteLine("Fine");
 
         }

@@ -1,4 +1,3 @@
-using Dati.Data;
 using Dati.Models.Shopify;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -11,7 +10,6 @@ using System.Net.Http.Headers;
 using System.Runtime.ExceptionServices;
 using System.Text;
 using System.Threading.Tasks;
-using static Dati.Model.Ordini;
 using static System.Net.WebRequestMethods;
 
 namespace Dati.Api

@@ -27,6 +27,7 @@ namespace Dati.Model
                 this.dbConnection = preferenze.dbConnection;
                 this.url = preferenze.url;
                 this.accessToken = preferenze.accessToken;
+                this.idUtente = preferenze.idUtente;
             }
             catch (Exception ex)
             {
