@@ -15,7 +15,6 @@ namespace OrdiniShopifyApp
         [STAThread]
         static void Main(string[] args)
         {
-            Application.EnableVisualStyles();
             Application.Run(args.Length >= 4 ? new MainForm(args[0], args[1], args[2], args[3])
                 : args.Length > 0 ? new MainForm(args[0]) : new MainForm());
         }

@@ -23,12 +23,10 @@ namespace Serilog
         /// Scrive ogni evento nella RichTextBox secondo il modello, colorato per livello dal tema.
         /// </summary>
         public static LoggerConfiguration RichTextBox(this LoggerSinkConfiguration sinkConfiguration, RichTextBox richTextBox,
-            Theme theme = null, bool autoScroll = true,
-            string outputTemplate = "[{Timestamp:HH:mm:ss} {Level:u3}] {Message:lj}{NewLine}{Exception}",
-            IFormatProvider formatProvider = null)
+            Theme theme, bool autoScroll, string outputTemplate)
         {
-            return sinkConfiguration.Sink(new RichTextBoxSink(richTextBox, theme ?? ThemePresets.Luminous, autoScroll,
-                new MessageTemplateTextFormatter(outputTemplate, formatProvider)));
+            return sinkConfiguration.Sink(new RichTextBoxSink(richTextBox, theme, autoScroll,
+                new MessageTemplateTextFormatter(outputTemplate, null)));
         }
     }
 }
@@ -38,7 +36,7 @@ namespace Serilog.Sinks.RichTextBoxForms
     /// <summary>
     /// Sink che accoda il testo alla RichTextBox sul thread della casella
     /// </summary>
-    public class RichTextBoxSink : ILogEventSink
+    internal class RichTextBoxSink : ILogEventSink
     {
         #region Campi
         private readonly RichTextBox casella;
