@@ -91,18 +91,21 @@ namespace Test
         }
 
         /// <summary>
-        /// Chiude con Invio, come farebbe l'utente, il primo dialogo con il titolo dato (xdotool sotto Xvfb)
+        /// Chiude con Invio, come farebbe l'utente, il dialogo con il titolo dato appena è visibile (xdotool sotto Xvfb,
+        /// senza window manager); ripete finché il dialogo non è chiuso
         /// </summary>
         private static Task<bool> ChiudiDialogo(string titolo) => Task.Run(() =>
         {
+            bool visto = false;
             for (int i = 0; i < 150; i++, Thread.Sleep(200))
             {
-                string finestra = Xdotool($"search --name \"^{titolo}$\"").Split('\n')[0].Trim();
+                string finestra = Xdotool($"search --onlyvisible --name \"^{titolo}$\"").Split('\n')[0].Trim();
                 if (finestra.Length > 0)
                 {
-                    Xdotool($"windowfocus --sync {finestra} key Return");
-                    return true;
+                    visto = true;
+                    Xdotool($"windowfocus {finestra} key Return");
                 }
+                else if (visto) return true;
             }
             return false;
         });
