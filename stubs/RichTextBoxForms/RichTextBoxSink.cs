@@ -61,6 +61,7 @@ namespace Serilog.Sinks.RichTextBoxForms
         /// </summary>
         public void Emit(LogEvent logEvent)
         {
+            if (casella.IsDisposed) return;
             var testo = new StringWriter();
             formattatore.Format(logEvent, testo);
             Color colore = tema.Colori.TryGetValue(logEvent.Level, out var c) ? c : Color.Black;
@@ -76,7 +77,6 @@ namespace Serilog.Sinks.RichTextBoxForms
                     casella.ScrollToCaret();
                 }
             };
-            if (casella.IsDisposed) return;
             if (casella.InvokeRequired) casella.BeginInvoke(accoda);
             else accoda();
         }
