@@ -43,6 +43,10 @@ namespace Test
             Assert.Equal(new[] { "5001", "5002" }, ordini.Select(o => o.legacyResourceId));
             Assert.Equal("consegna=mattina", string.Join(";", ordini[0].NoteAttributes.Select(a => a.name + "=" + a.value)));
             Assert.Empty(ordini[1].NoteAttributes);
+
+            // Secchio REST vuoto: la richiesta delle note fallisce e la pagina si ripete, senza ordini doppi
+            await Task.WhenAll(Enumerable.Range(0, 60).Select(_ => Record.ExceptionAsync(() => shopify.GetNoteAttributesByOrderId("5001"))));
+            Assert.Equal(new[] { "5001", "5002" }, (await shopify.ElencoOrdini(new DateTime(2025, 7, 1), pageSize: 1)).Select(o => o.legacyResourceId));
         }
 
         [Fact]
@@ -55,6 +59,14 @@ namespace Test
         public async Task ElencoOrdini_TokenErrato_FallisceDopoITentativi()
         {
             await Assert.ThrowsAsync<HttpRequestException>(() => new ShopifyAPI("localhost", "sbagliato").ElencoOrdini(new DateTime(2025, 7, 1)));
+        }
+
+        [Fact]
+        public async Task RispostaConSoliErrori_Eccezione()
+        {
+            // 1000 per pagina supera il costo massimo di una query: la risposta ha errors e nessun dato
+            await Assert.ThrowsAsync<HttpRequestException>(() => shopify.ElencoProdotti(1000));
+            await Assert.ThrowsAsync<HttpRequestException>(() => shopify.ElencoOrdini(new DateTime(2025, 7, 1), 1000));
         }
 
         [Fact]
@@ -74,7 +86,7 @@ namespace Test
         }
 
         [Fact]
-        public async Task Launcher_RunProgram_ScriveGliOrdini_OppureAvvisaDataNonValida()
+        public async Task Launcher_RunProgram_ScriveGliOrdini_OppureAvvisaErrori()
         {
             string file = Path.Combine(Path.GetTempPath(), "launcher-test.db");
             string connessione = Banca.Nuovo(file);
@@ -88,6 +100,11 @@ namespace Test
             new Launcher().RunProgram("non è una data", connessione, "localhost", "SHOPIFY_ACCESS_TOKEN", 5);
             Assert.True(await chiudi);
             Assert.Empty(Banca.Righe(file));
+
+            // Token errato: il dialogo d'errore, nessun "Nessun ordine trovato", e false
+            chiudi = ChiudiDialogo("(Errore|Informazione)");
+            Assert.False(new Launcher().RunProgram("2025-07-01", connessione, "localhost", "sbagliato", 5));
+            Assert.True(await chiudi);
         }
 
         /// <summary>
@@ -97,7 +114,7 @@ namespace Test
         private static Task<bool> ChiudiDialogo(string titolo) => Task.Run(() =>
         {
             bool visto = false;
-            for (int i = 0; i < 150; i++, Thread.Sleep(200))
+            for (int i = 0; i < 300; i++, Thread.Sleep(200))
             {
                 string finestra = Xdotool($"search --onlyvisible --name \"^{titolo}$\"").Split('\n')[0].Trim();
                 if (finestra.Length > 0)

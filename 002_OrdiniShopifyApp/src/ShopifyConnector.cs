@@ -80,8 +80,6 @@ namespace OrdiniShopifyApp
                 if (DateTime.TryParse(dataParam, out DateTime dataOrdini))
                 {
                     List<Ordine> ordini = await ElencoOrdiniAsync(dataOrdini); //Recupera ordini
-                    // An empty list can also mean the fetch failed. In that case the user first
-                    // sees the error dialog, then this "no orders" dialog.
                     if (ordini.Count > 0) //Se ci sono ordini
                     {
                        // The user must close this dialog before the write starts. Exceptions from
@@ -107,6 +105,7 @@ namespace OrdiniShopifyApp
                                     "Errore", //Titolo della finestra di dialogo
                                     MessageBoxButtons.OK, //Pulsanti della finestra di dialogo   
                                     MessageBoxIcon.Error); //Icona della finestra di dialogo
+                    throw new ArgumentException("Data non valida o non specificata.");
                 }
 			}
 			else //Se la data non è specificata
@@ -115,6 +114,7 @@ namespace OrdiniShopifyApp
 				                "Errore", //Titolo della finestra di dialogo
 				                MessageBoxButtons.OK, //Pulsanti della finestra di dialogo
 				                MessageBoxIcon.Error); //Icona della finestra di dialogo
+                throw new ArgumentException("Data non valida o non specificata.");
 			}
 		}
 
@@ -140,9 +140,8 @@ namespace OrdiniShopifyApp
             {
 				MessageBox.Show("Errore durante il recupero degli ordini: " + ex.Message, "Errore", MessageBoxButtons.OK, MessageBoxIcon.Error); // Messaggio all'utente
 				Log.Error(ex, "Errore durante il recupero degli ordini."); //Messaggio effettivo per log
-                // An empty list is returned instead of an exception, so ElaboraAsync carries on
-                // down its no-orders branch.
-                return new List<Ordine>(); // Restituisce una lista vuota in caso di errore
+                // The error reaches the caller of ElaboraAsync, so the launcher reports false.
+                throw; // Rilancia l'errore al chiamante
 			}
         }
 		#endregion

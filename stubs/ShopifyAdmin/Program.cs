@@ -10,10 +10,15 @@ var ordini = negozio["orders"]!.AsArray();
 var prodotti = negozio["products"]!.AsArray();
 string token = args[1];
 
-// Secchio dei costi delle query: 1000 punti, 50 restituiti al secondo
+// Secchio dei costi delle query: 1000 punti, 50 restituiti al secondo; una query che costa più di 1000 non passa mai.
+// Oltre il limite la risposta ha stato 200 e solo errors, come quella di GraphQL
 const double massimo = 1000, ritmo = 50;
 double disponibili = massimo;
 var ultimo = DateTime.UtcNow;
+// Secchio delle richieste REST: 40 richieste, 2 restituite al secondo; oltre, stato 429
+const double massimoRest = 40, ritmoRest = 2;
+double disponibiliRest = massimoRest;
+var ultimoRest = DateTime.UtcNow;
 var blocco = new object();
 
 var builder = WebApplication.CreateBuilder();
@@ -41,13 +46,14 @@ app.MapPost("/admin/api/{versione}/graphql.json", async (HttpRequest richiesta) 
     bool suOrdini = ((string)corpo["query"]!).Contains("orders(");
 
     int costo = primi + 1;
+    if (costo > massimo) return Results.Json(new { errors = new[] { new { message = $"Query cost is {costo}, which exceeds the single query max cost limit ({massimo})" } } });
     int rimasti;
     lock (blocco)
     {
         var adesso = DateTime.UtcNow;
         disponibili = Math.Min(massimo, disponibili + (adesso - ultimo).TotalSeconds * ritmo);
         ultimo = adesso;
-        if (costo > disponibili) return Results.Json(new { errors = "Throttled" }, statusCode: 429);
+        if (costo > disponibili) return Results.Json(new { errors = new[] { new { message = "Throttled" } } });
         disponibili -= costo;
         rimasti = (int)disponibili;
     }
@@ -106,6 +112,14 @@ app.MapPost("/admin/api/{versione}/graphql.json", async (HttpRequest richiesta) 
 
 app.MapGet("/admin/api/{versione}/orders/{id}.json", (string id) =>
 {
+    lock (blocco)
+    {
+        var adesso = DateTime.UtcNow;
+        disponibiliRest = Math.Min(massimoRest, disponibiliRest + (adesso - ultimoRest).TotalSeconds * ritmoRest);
+        ultimoRest = adesso;
+        if (disponibiliRest < 1) return Results.Json(new { errors = "Exceeded 2 calls per second for api client" }, statusCode: 429);
+        disponibiliRest -= 1;
+    }
     var ordine = ordini.FirstOrDefault(o => (string?)o!["node"]!["legacyResourceId"] == id);
     return ordine == null
         ? Results.NotFound(new { errors = "Not Found" })

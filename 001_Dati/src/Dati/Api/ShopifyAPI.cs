@@ -140,12 +140,12 @@ namespace Dati.Api
                     // Converte la risposta JSON nell'oggetto ProductRootobject
                     var rootObject = JsonConvert.DeserializeObject<ProductRootobject>(responseContent);
 
-                    // If a response has no edges, for example an error payload, paging stops and
-                    // the products gathered so far are returned. This call does not retry or wait
-                    // for throttling.
+                    // A response with no edges, for example an error payload for a throttled query,
+                    // throws with its first error message. This call does not retry or wait for
+                    // throttling.
                     if (rootObject?.data?.products?.edges == null)
                     {
-                        break;
+                        throw new HttpRequestException(rootObject?.errors?.FirstOrDefault()?.message);
                     }
 
                     // Aggiunge i prodotti alla lista
@@ -260,9 +260,8 @@ query Orders($first: Int!, $after: String, $queryString: String!) {
                 var requestBody = new { query = query, variables = variables };
 
                 // The retry counters are reset for each page. Errors wait 1000, 2000, 4000, 8000,
-                // 16000 ms, and the sixth failure rethrows. A 429 response waits and retries
-                // without checking maxRetries, but it still advances retryCount, so later errors
-                // get longer waits and fewer retries.
+                // 16000 ms, and the sixth failure rethrows. A 429 response waits in the same way
+                // and shares retryCount with the errors; past maxRetries it fails like them.
                 int maxRetries = 5;
                 int retryCount = 0;
                 bool success = false;
@@ -291,6 +290,7 @@ query Orders($first: Int!, $after: String, $queryString: String!) {
 
                             if ((int)response.StatusCode == 429)
                             {
+                                if (retryCount >= maxRetries) response.EnsureSuccessStatusCode();
                                 // With retryCount at 0, 1, 2 the waits are 1000, 2000, 4000 ms.
                                 // continue repeats the same page.
                                 delayMs = (int)Math.Pow(2, retryCount++) * 1000;
@@ -334,19 +334,15 @@ query Orders($first: Int!, $after: String, $queryString: String!) {
                             // Deserializza nel tuo RootObject
                             var rootObject = json.ToObject<Dati.Model.OrderRootObject>();
 
-                            // A response without edges ends paging and returns the orders
-                            // collected so far. In that case the errors below are never logged.
+                            // A response without edges, such as an errors payload for a throttled
+                            // query, throws with its first error message and takes the retry path.
                             if (rootObject?.data?.orders?.edges == null)
                             {
-                                hasNextPage = false;
-                                break;
+                                throw new HttpRequestException(rootObject?.errors?.FirstOrDefault()?.message);
                             }
 
                             // Only the first error message is logged, and the page is still used.
                             if (rootObject?.errors != null && rootObject?.errors?.Count() > 0) Log.Error(rootObject.errors[0].message);
-
-                            // Aggiungi ordini recuperati
-                            allOrders.AddRange(rootObject.data.orders.edges.Select(e => e.node));
 
                             // Recupero note attributes per ogni ordine
                             foreach (var ordine in rootObject.data.orders.edges.Select(e => e.node))
@@ -357,11 +353,14 @@ query Orders($first: Int!, $after: String, $queryString: String!) {
                                 ordine.NoteAttributes = attrs;
                             }
 
+                            // Aggiungi ordini recuperati
+                            allOrders.AddRange(rootObject.data.orders.edges.Select(e => e.node));
+
                             hasNextPage = rootObject.data.orders.pageInfo.hasNextPage;
                             after = rootObject.data.orders.pageInfo.endCursor;
                             // success is set last, so an exception anywhere above, including from
                             // a note-attribute request, sends the whole page back through the
-                            // retry path.
+                            // retry path; its orders are added only once all their notes are read.
                             success = true;
                         }
                         catch (Exception ex)

@@ -87,9 +87,9 @@ namespace Dati.DB
                             (shippingAddress.address1 != billingAddress.address1 || shippingAddress.address2 != billingAddress.address2 || shippingAddress.city != billingAddress.city || shippingAddress.zip != billingAddress.zip || shippingAddress.countryCodeV2 != billingAddress.countryCodeV2);
 
                         string Sped_RS = users_address ? ordine.shippingAddress.name : null;
-                        // Concatenates address1 and address2 with no separator, e.g. "Via Roma 1"
-                        // + "Int. 3" gives "Via Roma 1Int. 3".
-                        string Sped_Indirizzo = users_address ? string.IsNullOrEmpty(ordine.shippingAddress.address1) && string.IsNullOrEmpty(ordine.shippingAddress.address2) ? null : ordine.shippingAddress.address1 + ordine.shippingAddress.address2 : null;
+                        // Joins address1 and address2 with a space, e.g. "Via Roma 1" + "Int. 3"
+                        // gives "Via Roma 1 Int. 3".
+                        string Sped_Indirizzo = users_address ? string.IsNullOrEmpty(ordine.shippingAddress.address1) && string.IsNullOrEmpty(ordine.shippingAddress.address2) ? null : (ordine.shippingAddress.address1 + " " + ordine.shippingAddress.address2).Trim() : null;
                         string Sped_CAP = users_address ? ordine.shippingAddress?.zip : null;
                         string Sped_Loc = users_address ? ordine.shippingAddress?.city : null;
                         string Sped_Prov = users_address ? ordine.shippingAddress?.provinceCode : null;

@@ -33,6 +33,7 @@ namespace Dati.Model
             {
 
                 Log.Error(ex.ToString());
+                throw;
             }
         }
     }

@@ -4,10 +4,11 @@ namespace Dati.Models.Shopify
 {
     /// <summary>
     /// Root of the GraphQL products response: data holds the product page, extensions the query
-    /// cost.
+    /// cost, errors the messages of a failed query.
     /// </summary>
     public class ProductRootobject
     {
+        public Dati.Model.Errori[] errors { get; set; }
         public Data data { get; set; }
         public Extensions extensions { get; set; }
     }
