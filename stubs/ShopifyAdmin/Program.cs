@@ -50,11 +50,7 @@ app.MapPost("/admin/api/{versione}/graphql.json", async (HttpRequest richiesta) 
     int rimasti;
     lock (blocco)
     {
-        var adesso = DateTime.UtcNow;
-        disponibili = Math.Min(massimo, disponibili + (adesso - ultimo).TotalSeconds * ritmo);
-        ultimo = adesso;
-        if (costo > disponibili) return Results.Json(new { errors = new[] { new { message = "Throttled" } } });
-        disponibili -= costo;
+        if (!Preleva(ref disponibili, ref ultimo, massimo, ritmo, costo)) return Results.Json(new { errors = new[] { new { message = "Throttled" } } });
         rimasti = (int)disponibili;
     }
 
@@ -113,13 +109,7 @@ app.MapPost("/admin/api/{versione}/graphql.json", async (HttpRequest richiesta) 
 app.MapGet("/admin/api/{versione}/orders/{id}.json", (string id) =>
 {
     lock (blocco)
-    {
-        var adesso = DateTime.UtcNow;
-        disponibiliRest = Math.Min(massimoRest, disponibiliRest + (adesso - ultimoRest).TotalSeconds * ritmoRest);
-        ultimoRest = adesso;
-        if (disponibiliRest < 1) return Results.Json(new { errors = "Exceeded 2 calls per second for api client" }, statusCode: 429);
-        disponibiliRest -= 1;
-    }
+        if (!Preleva(ref disponibiliRest, ref ultimoRest, massimoRest, ritmoRest, 1)) return Results.Json(new { errors = "Exceeded 2 calls per second for api client" }, statusCode: 429);
     var ordine = ordini.FirstOrDefault(o => (string?)o!["node"]!["legacyResourceId"] == id);
     return ordine == null
         ? Results.NotFound(new { errors = "Not Found" })
@@ -127,3 +117,14 @@ app.MapGet("/admin/api/{versione}/orders/{id}.json", (string id) =>
 });
 
 app.Run();
+
+// Riempie il secchio per il tempo passato dall'ultima richiesta e toglie il costo, se i punti bastano
+static bool Preleva(ref double disponibili, ref DateTime ultimo, double massimo, double ritmo, double costo)
+{
+    var adesso = DateTime.UtcNow;
+    disponibili = Math.Min(massimo, disponibili + (adesso - ultimo).TotalSeconds * ritmo);
+    ultimo = adesso;
+    if (costo > disponibili) return false;
+    disponibili -= costo;
+    return true;
+}
