@@ -4,7 +4,7 @@ using OrdiniShopifyApp;               // servizi core esistenti
 
 namespace OrdiniShopifyAppCOMVisible
 {
-    // 1. Interfaccia dispatch visibile a VBScript
+    // Interfaccia dispatch visibile a VBScript
     [ComVisible(true)]
     [Guid("7b1d5135-2dc6-4f95-af28-6cd6ba91b6f9")]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
@@ -21,7 +21,7 @@ namespace OrdiniShopifyAppCOMVisible
                         int idUtente);
     }
 
-    // 2. Main classe esposta a COM (ProgID facile)
+    // Main classe esposta a COM (ProgID facile)
     [ComVisible(true)]
     [Guid("948adc28-ea0b-46b6-b200-6f2ef48ec3e2")]
     [ProgId("DinamicoShopManager")]
