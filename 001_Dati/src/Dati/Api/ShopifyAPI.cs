@@ -286,7 +286,7 @@ query Orders($first: Int!, $after: String, $queryString: String!) {
 
                         try
                         {
-                            var response = await client.PostAsync($"https://{_url}/admin/api/{_apiVersion}/graphql.json", content);
+                            var response = await client.PostAsync(graphQlEndpoint, content);
 
                             if ((int)response.StatusCode == 429)
                             {
