@@ -306,14 +306,14 @@ query Orders($first: Int!, $after: String, $queryString: String!) {
                             var json = JsonConvert.DeserializeObject<JObject>(responseContent);
 
                             // Usa il campo extensions per il throttling se presente
-                            var throttleStatus = json["extensions"]?["cost"];
+                            var cost = json["extensions"]?["cost"];
 
-                            if (throttleStatus != null)
+                            if (cost != null)
                             {
                                 // If the cost fields are missing, these defaults are high enough
                                 // that no wait happens.
-                                int currentlyAvailable = throttleStatus["throttleStatus"]?["currentlyAvailable"]?.Value<int>() ?? 1000;
-                                int restoreRate = throttleStatus["throttleStatus"]?["restoreRate"]?.Value<int>() ?? 50;
+                                int currentlyAvailable = cost["throttleStatus"]?["currentlyAvailable"]?.Value<int>() ?? 1000;
+                                int restoreRate = cost["throttleStatus"]?["restoreRate"]?.Value<int>() ?? 50;
 
                                 Log.Debug("Throttling: currentlyAvailable={Available}, restoreRate={Rate}", currentlyAvailable, restoreRate);
 
