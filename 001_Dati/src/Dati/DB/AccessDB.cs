@@ -65,12 +65,9 @@ namespace Dati.DB
                             MessageBox.Show("Ordine " + ordine.legacyResourceId + " saltato: customer nullo", "Attenzione", MessageBoxButtons.OK, MessageBoxIcon.Warning); continue;
                         }
                         // Conversione data
-                        string rawDate = ordine.createdAt;
-                        string format = "MM/dd/yyyy HH:mm:ss";
-                        CultureInfo enUS = CultureInfo.InvariantCulture;
                         // Throws FormatException for any other layout, such as ISO 8601, and the
                         // outer catch then stops the remaining orders.
-                        DateTime VsOrdineData = DateTime.ParseExact(rawDate, format, enUS, DateTimeStyles.None);
+                        DateTime VsOrdineData = DateTime.ParseExact(ordine.createdAt, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None);
                         // Partita IVA
                         string PIVA = "";
                         if (ordine.customattributes != null && ordine.customattributes.Length > 0 && ordine.customattributes[0].key.Equals("vat_number"))
