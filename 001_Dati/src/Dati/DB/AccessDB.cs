@@ -80,18 +80,18 @@ namespace Dati.DB
                         // Shipping fields are filled only when both addresses exist and differ in
                         // street, city, ZIP or country; otherwise they are null and the billing
                         // address applies.
-                        bool users_address = shippingAddress != null && billingAddress != null &&
+                        bool spedizioneDiversa = shippingAddress != null && billingAddress != null &&
                             (shippingAddress.address1 != billingAddress.address1 || shippingAddress.address2 != billingAddress.address2 || shippingAddress.city != billingAddress.city || shippingAddress.zip != billingAddress.zip || shippingAddress.countryCodeV2 != billingAddress.countryCodeV2);
 
-                        string Sped_RS = users_address ? ordine.shippingAddress.name : null;
+                        string Sped_RS = spedizioneDiversa ? ordine.shippingAddress.name : null;
                         // Joins address1 and address2 with a space, e.g. "Via Roma 1" + "Int. 3"
                         // gives "Via Roma 1 Int. 3".
-                        string Sped_Indirizzo = users_address ? string.IsNullOrEmpty(ordine.shippingAddress.address1) && string.IsNullOrEmpty(ordine.shippingAddress.address2) ? null : (ordine.shippingAddress.address1 + " " + ordine.shippingAddress.address2).Trim() : null;
-                        string Sped_CAP = users_address ? ordine.shippingAddress?.zip : null;
-                        string Sped_Loc = users_address ? ordine.shippingAddress?.city : null;
-                        string Sped_Prov = users_address ? ordine.shippingAddress?.provinceCode : null;
-                        string Sped_Naz = users_address ? ordine.shippingAddress?.countryCodeV2 : null;
-                        string Sped_Tel = users_address ? ordine.shippingAddress?.phone : null;
+                        string Sped_Indirizzo = spedizioneDiversa ? string.IsNullOrEmpty(ordine.shippingAddress.address1) && string.IsNullOrEmpty(ordine.shippingAddress.address2) ? null : (ordine.shippingAddress.address1 + " " + ordine.shippingAddress.address2).Trim() : null;
+                        string Sped_CAP = spedizioneDiversa ? ordine.shippingAddress?.zip : null;
+                        string Sped_Loc = spedizioneDiversa ? ordine.shippingAddress?.city : null;
+                        string Sped_Prov = spedizioneDiversa ? ordine.shippingAddress?.provinceCode : null;
+                        string Sped_Naz = spedizioneDiversa ? ordine.shippingAddress?.countryCodeV2 : null;
+                        string Sped_Tel = spedizioneDiversa ? ordine.shippingAddress?.phone : null;
                         // Mappa gateway Shopify → codice Evtevan
                         var gatewayToEvtevanCode = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
                         {
